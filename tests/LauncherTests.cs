@@ -17,10 +17,8 @@ public class LauncherTests
 
     private (int Kod, string[] Satirlar) Calistir(params string[] args)
     {
-        ProcessStartInfo psi = new ProcessStartInfo("mono") { WorkingDirectory = klasor, RedirectStandardInput = true, RedirectStandardOutput = true };
-        psi.ArgumentList.Add("Launcher.exe");
-        foreach (string a in args)
-            psi.ArgumentList.Add(a);
+        ProcessStartInfo psi = new ProcessStartInfo("mono", ["Launcher.exe", .. args])
+            { WorkingDirectory = klasor, RedirectStandardInput = true, RedirectStandardOutput = true };
         psi.Environment["XDG_DATA_HOME"] = veri;
         using Process surec = Process.Start(psi)!;
         surec.StandardInput.Close();
